@@ -1,7 +1,6 @@
 // Stand-in for ZedGraph, the chart library the form was written against: only the members EvmTestForm
 // calls. The control paints its one pane with System.Drawing: the pane's fill, the chart area's fill,
 // both axes with their titles and scales, and each curve's points as symbols at their scaled places.
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
