@@ -388,16 +388,16 @@ namespace EvmTest
              * To resolve the errors for Win7 OS that cannot find the issue of Serial Port 
              * Proposal add extra info - Keyword
              */
-            string[] button = MulGetHardwareInfo(HardwareEnum.Win32_PnPEntity, "Name", "USB Serial Port");
+            string[] portDescriptions = MulGetHardwareInfo(HardwareEnum.Win32_PnPEntity, "Name", "USB Serial Port");
             listBoxSerialPort.Items.Clear();
-            if (button != null)
+            if (portDescriptions != null)
             {
-                foreach (string item in button)
+                foreach (string item in portDescriptions)
                 {
                     listBoxSerialPort.Items.Add(item);
                 }
             }
-            if(button != null && button.Length == 1)
+            if(portDescriptions != null && portDescriptions.Length == 1)
             {
                 listBoxSerialPort.SelectedIndex = 0;
             }
