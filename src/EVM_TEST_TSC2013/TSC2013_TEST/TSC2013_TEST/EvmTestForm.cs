@@ -363,7 +363,7 @@ namespace EvmTest
             this.Name = "EvmTestForm";
             this.Text = "TSC2013EVM TEST PROGRAM (v1.0)";
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.EvmTestForm_FormClosed);
-            this.Load += new System.EventHandler(this.frmHelloPort_Load);
+            this.Load += new System.EventHandler(this.EvmTestForm_Load);
             this.TabControl.ResumeLayout(false);
             this.TabPageCalibrate.ResumeLayout(false);
             this.TabPageCalibrate.PerformLayout();
@@ -404,7 +404,7 @@ namespace EvmTest
             
         }
 
-        private void frmHelloPort_Load(object sender, System.EventArgs e)
+        private void EvmTestForm_Load(object sender, System.EventArgs e)
         {
             RefreshSerialPort();
             DisableUIComponents();
