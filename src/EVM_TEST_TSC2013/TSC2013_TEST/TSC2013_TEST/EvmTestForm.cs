@@ -470,8 +470,8 @@ namespace EvmTest
 
         private void UpdateCalibrationValue(string BufferDataIn)
         {
-            int CalValue = (int)BufferDataIn[2];		        /* get MSB */
-            CalValue = (CalValue << 8) + (int)BufferDataIn[1];   /* get LSB */
+            int CalValue = BufferDataIn[2];		        /* get MSB */
+            CalValue = (CalValue << 8) + BufferDataIn[1];   /* get LSB */
             CalValue = 255 - CalValue;
             if (CalValue > 0)
             {
@@ -549,7 +549,7 @@ namespace EvmTest
         {
             ButtonCalibrate.Enabled = false;
             ButtonTest.Enabled = false;
-            TabControl.Enabled = false; ;
+            TabControl.Enabled = false;
             TabControl.SelectedIndex = 0;
             LabelCalibrationMessage.BackColor = System.Drawing.SystemColors.Control;
             LabelCalibrationMessage.Text = "";
@@ -576,11 +576,11 @@ namespace EvmTest
             {
                 for (int i = 0; i < 3; i++)
                 {
-                    x = (int)data[i * 4 + 2];                   // MSB
-                    x = (x << 8) + (int)data[i * 4 + 1];        // LSB
+                    x = data[i * 4 + 2];                   // MSB
+                    x = (x << 8) + data[i * 4 + 1];        // LSB
 
-                    y = (int)data[i * 4 + 4];                   // MSB
-                    y = (y << 8) + (int)data[i * 4 + 3];        // LSB
+                    y = data[i * 4 + 4];                   // MSB
+                    y = (y << 8) + data[i * 4 + 3];        // LSB
 
                     if (x != 0xFFFF && y != 0xFFFF)
                     {
